@@ -36,9 +36,10 @@ namespace ZenneLix
                 bool ret = InitParams(args);
                 string cmdLine;
                 bool isBatch = !string.IsNullOrEmpty(initiParams.ScriptFile);
-                // A failed start ends the program only in script or mirror mode; the interactive
-                // prompt still opens so the user can type "open" by hand.
-                if (!ret && (initiParams.IsMirror || isBatch))
+                // A failed start ends the program only in script or mirror mode, or after the help
+                // switch, which leaves no reader; the interactive prompt still opens so the user
+                // can type "open" by hand.
+                if (!ret && (initiParams.IsMirror || isBatch || txtReader == null))
                 {   // If background mirroring fails, the program exits
                     return;
                 }
@@ -79,9 +80,12 @@ namespace ZenneLix
 
                     ftpcmd = null;
                     string parms = null;
-                    // ReadLine returns null at end of input, so null becomes an empty line here
-                    // and the end-of-input check below decides whether to stop.
-                    cmdLine = txtReader.ReadLine() ?? "";
+                    // ReadLine returns null at end of input, which ends the loop.
+                    cmdLine = txtReader.ReadLine();
+                    if (cmdLine == null)
+                    {
+                        return;
+                    }
                     cmdLine = cmdLine.Trim();
 
                     if (cmdLine == null || cmdLine == "")
@@ -173,7 +177,11 @@ namespace ZenneLix
             string scriptFile = null;
 
             initiParams = new InitiParams();
-            initiParams.Parse(args);
+            if (initiParams.Parse(args) == 2)
+            {
+                initiParams.PrintUsage();
+                return false;
+            }
             ftpHost = initiParams.Host;
                 
             if (initiParams.IsMirror)
@@ -199,8 +207,12 @@ namespace ZenneLix
             {
                 // http://stackoverflow.com/questions/6522814/what-parameter-should-i-pass-to-system-console-new-streamreaderconsole-openst
                 // http://stackoverflow.com/questions/7283993/surrogate-treatment-and-console-inputencoding-in-c-sharp
-                Console.InputEncoding = System.Text.Encoding.Unicode;
-                Console.OutputEncoding = System.Text.Encoding.Unicode;
+                // UTF-16 suits the Windows console only; elsewhere it garbles typed input.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                {
+                    Console.InputEncoding = System.Text.Encoding.Unicode;
+                    Console.OutputEncoding = System.Text.Encoding.Unicode;
+                }
                 txtReader = Console.In;
                 // Interactive mode with no host given skips the logon and asks the user to open
                 // one from the prompt.

@@ -22,6 +22,7 @@ namespace ZenneLix
 			if (idx > 0)
 			{
 				int.TryParse(fullURL.Substring (idx + 1), out Port);
+				fullURL = fullURL.Substring (0, idx).Trim ();
 			}
 
 			if (!fullURL.StartsWith ("ftp://", StringComparison.OrdinalIgnoreCase) 
@@ -102,10 +103,9 @@ namespace ZenneLix
                 {
                     if (!string.IsNullOrEmpty (PrivateKey))
                     {
-                        // A key path without a drive letter such as "C:" is taken as relative to
-                        // the current directory; a key path only one character long would throw
-                        // here.
-                        if (PrivateKey [1] != ':')
+                        // A key path that is not rooted is taken as relative to the current
+                        // directory.
+                        if (!System.IO.Path.IsPathRooted (PrivateKey))
                         {
                             PrivateKey = Environment.CurrentDirectory + "\\" + PrivateKey;
                         }

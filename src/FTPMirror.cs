@@ -56,16 +56,10 @@ namespace ZenneLix
             FtpListItem[] localItems = null;
             FtpListItem[] cloudObjs = null;
 
-            try
-            {
-                localItems = FileSystemUtil.GetLocalItems(localFolder).ToArray();
-            }
-            catch
-            {
-                // A local folder that cannot be listed is created, and then everything on the
-                // remote side counts as new.
-                Directory.CreateDirectory(localFolder);
-            }
+            // A missing local folder is created, and then everything on the remote side counts as
+            // new.
+            Directory.CreateDirectory(localFolder);
+            localItems = FileSystemUtil.GetLocalItems(localFolder).ToArray();
 
             try
             {

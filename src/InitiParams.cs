@@ -60,9 +60,8 @@ namespace ZenneLix
                 }
                 else
                 {
-                    // value is not cleared here, so a switch given without a colon keeps the value
-                    // of the previous switch that had one.
                     key = args[i];
+                    value = "";
                 }
 
                 if (key.StartsWith("/"))
@@ -247,7 +246,63 @@ namespace ZenneLix
 
         public void PrintUsage()
         {
-    
+            Console.WriteLine(@"Usage: ZenneLix.exe [host-url [port]] [switches]
+  host-url              ftp://, ftps:// (implicit TLS), ftpes:// (explicit TLS, the default) or
+                        sftp://, as scheme://[user[:password]@]host[:port][,private-key-file]
+Switches:
+  -u:USER               user name
+  -p:PASSWORD           password
+  -k:KEYFILE            SFTP private key file
+  -A                    log on anonymously when no user is given
+  -i                    not interactive
+  -s:SCRIPT             run the commands of a script file, one a line
+  -m:""LOCAL""|""REMOTE""   mirror a local and a remote folder both ways
+  -mt:N                 transfer with N connections at once (at most 10)
+  -r:N                  retry times
+  -w:SECONDS            wait time (at most one day)
+  -xf:F1,F2             leave out these files
+  -xd:D1,D2             leave out these folders
+  -xo[:TIME]            leave out files not newer than TIME or than the target's copy
+  -xn[:TIME]            leave out files newer than TIME or not older than the target's copy
+  -%NAME%:VALUE         replace %NAME% in the commands with VALUE
+  -d[:LOGFILE]          write the log, to LOGFILE when given
+  -h, -?, /?            this help
+Commands:
+  open host-url [port]                  connect and log on
+  user user-name password               log on again
+  close, disconnect, quit, bye, exit    close the connection (quit, bye, exit also end)
+  pwd                                   print the remote working folder
+  cd remote-folder                      change the remote working folder
+  ls [remote-folder]                    list names
+  dir, mdir [remote-folder]             list with time and size
+  mls [remote-folder]                   list as the server sends it
+  mkdir remote-folder                   make a remote folder
+  rmdir, rm remote-folder               remove a remote folder
+  delete, del, mdelete remote-file      delete remote files, wildcards allowed
+  del_ofd days [trash-folder] [-r]      delete (or move to trash) files older than days
+  del_oft ""time"" [trash-folder] [-r]    delete (or move to trash) files older than time
+  num_ofd days [-r], num_oft ""time"" [-r] count files older than days or time
+  del_ofx count                         delete all files but the count newest
+  arch_ofd days, arch_oft ""time""        move older files into the folder archive
+  rename, ren from-name to-name         rename a remote file or folder
+  mv remote-file remote-folder          move a remote file into a folder
+  put, send local-file [remote-file]    upload a file
+  mput local-pattern [remote-folder]    upload the matching files
+  append local-file [remote-file]       append a local file to a remote one
+  get, recv remote-file [local-file]    download a file
+  mget remote-pattern [local-folder]    download the matching files
+  upload [-q] [local-path [remote-folder]]     upload a folder or file
+  download [-q] [remote-path [local-folder]]   download a folder or file
+  mirror local-folder remote-folder     mirror two folders both ways
+  lls, !ls, !dir [local-folder]         list a local folder
+  lpwd, !pwd                            print the current local folder
+  lcd, !cd [local-folder]               change the current local folder
+  !mkdir, !rmdir local-folder           make or remove a local folder
+  !del, !delete local-file              delete a local file
+  !append source-file target-file       append one local file to another
+  !program [parameters]                 run a local program
+  ver, version                          print the version
+  help, ?, /?                           this help");
         }
 
     }

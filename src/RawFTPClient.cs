@@ -68,7 +68,7 @@ namespace ZenneLix
             {
                 ftpClient.Host = Host;
             }
-            return ftpClient.Open();
+            return string.Empty;
         }
 
         public void Logon(string username, string password)
@@ -106,16 +106,19 @@ namespace ZenneLix
 
         public FtpReply CreateDirectory(string path)
         {
-            return ftpClient.CreateDirectory(path);
+            ftpClient.CreateDirectory(path);
+            return new FtpReply() { Code = "200" };
         }
         public FtpReply DeleteDirectory(string path)
         {
-            return ftpClient.DeleteDirectory(path);
+            ftpClient.DeleteDirectory(path);
+            return new FtpReply() { Code = "200" };
         }
 
         public FtpReply DeleteFile(string delFilePath)
         {
-            return ftpClient.DeleteFile(delFilePath);
+            ftpClient.DeleteFile(delFilePath);
+            return new FtpReply() { Code = "200" };
         }
 
         public bool RenameFile(string srcFile, string destFile, out string errmsg)
@@ -135,9 +138,8 @@ namespace ZenneLix
 
         public bool DownloadFile(string localFile, string remoteFile)
         {
-            // Uses FtpLocalExists.Append, so an existing local file is appended to rather than
-            // replaced.
-            return ftpClient.DownloadFile(localFile, remoteFile, FtpLocalExists.Append);
+            // An existing local file is replaced, as SFTPClient's FileMode.Create does.
+            return ftpClient.DownloadFile(localFile, remoteFile, FtpLocalExists.Overwrite) == FtpStatus.Success;
         }
 
         public FtpListItem[] GetListing(string remoteDir, FtpListOption options = FtpListOption.Auto)
@@ -157,11 +159,12 @@ namespace ZenneLix
 
         public FtpReply SetWorkingDirectory(string path)
         {
-            return ftpClient.SetWorkingDirectory(path);
+            ftpClient.SetWorkingDirectory(path);
+            return new FtpReply() { Code = "200" };
         }
         public bool UploadFile(string localFilePath, string remotePath)
         {
-            bool ret = ftpClient.UploadFile(localFilePath, remotePath, FtpExists.Overwrite, true);
+            bool ret = ftpClient.UploadFile(localFilePath, remotePath, FtpRemoteExists.Overwrite, true) == FtpStatus.Success;
             if (ret)
             {
                 // Copies the local write time to the remote file in UTC, so the mirror's date
@@ -218,7 +221,8 @@ namespace ZenneLix
 
         public void Close()
         {
-            throw new NotImplementedException();
+            ftpClient.Disconnect();
+            loggedIn = false;
         }
 
         #endregion IFTPClient interface

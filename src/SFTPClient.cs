@@ -116,14 +116,14 @@ namespace ZenneLix
 
         public FluentFTP.FtpReply CreateDirectory(string path)
         {
-			sftpClient.CreateDirectory(path);
+			if (!sftpClient.Exists(path))
+				sftpClient.CreateDirectory(path);
 			return new FluentFTP.FtpReply() { Code = "200" };
         }
         public FluentFTP.FtpReply DeleteDirectory(string path)
         {
 			sftpClient.DeleteDirectory(path);
-			// Unlike the other calls, this returns the default value rather than a "200" reply.
-			return default(FluentFTP.FtpReply);
+			return new FluentFTP.FtpReply() { Code = "200" };
         }
 
         public FluentFTP.FtpReply DeleteFile(string delFilePath)
@@ -134,8 +134,7 @@ namespace ZenneLix
 
         public bool DownloadFile(string localFile, string remoteFile)
         {
-			// FileMode.Create truncates an existing local file, while the FTP client appends to
-			// it.
+			// FileMode.Create truncates an existing local file.
 			using (FileStream fileStream = new FileStream(localFile, FileMode.Create, FileAccess.Write, FileShare.None))
 			{
 				sftpClient.DownloadFile(remoteFile, fileStream);
@@ -234,6 +233,7 @@ namespace ZenneLix
         public void Close()
         {
             sftpClient.Disconnect();
+            loggedIn = false;
         }
 
         public FluentFTP.FtpReply DeleteFilesOlderThan(int olderThanDays, bool getNumberOnly = false, string moveToTrash = "", string recursive = "")

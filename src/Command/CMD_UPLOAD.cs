@@ -79,7 +79,7 @@ namespace ZenneLix.Command
             else if (isDir)
                 success = UploadFolder(srcLocalPath, destFTPDir, pTask, quiet);
             else
-                success = UploadFile(ftpClient, srcLocalPath, destFTPDir, quiet);
+                success = UploadFile(ftpClient, srcLocalPath, destFTPDir + "/" + srcFolderName, quiet);
 
 			// Blocks until queued parallel uploads finish; their individual results are only
 			// logged, not folded into success.

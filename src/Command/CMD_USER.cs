@@ -63,6 +63,13 @@ namespace ZenneLix.Command
 
             ftpClient.Open();
             
+            // -A with no user given logs on anonymously.
+            if (initiParams.isAnonymous && String.IsNullOrEmpty(ftpHost.Username))
+            {
+                ftpHost.Username = "anonymous";
+                ftpHost.Password = "anonymous";
+            }
+
             bool result;
 
             // Any logon error other than a socket failure clears both credentials and loops,

@@ -124,6 +124,19 @@ namespace ZenneLix.Command
             return new string[] { srcLocalPath, destCloudPath };
         }
 
+        /// <summary>
+        /// The files of a remote pattern's folder, the working one by default, whose names match
+        /// the pattern's wildcard name.
+        /// </summary>
+        protected List<FtpListItem> GetMatchFiles(string remotePattern)
+        {
+            string path = FileSystemUtil.ChangePath(ftpClient.GetWorkingDirectory(), remotePattern);
+            int idx = path.LastIndexOf('/');
+            FtpListItem[] items = ftpClient.GetListing(path.Substring(0, idx + 1)).Where(item => item.Type == FtpFileSystemObjectType.File).ToArray();
+            string[] names = FileSystemUtil.FindMatchFiles(path.Substring(idx + 1), items.Select(item => item.Name).ToArray());
+            return items.Where(item => names.Contains(item.Name)).ToList();
+        }
+
         /// <summary>Download files and folders recursively</summary>
         /// <returns>True if success</returns>
         protected bool DownloadFolder(ParallelTask pTask, string srcFTPDir, string destLocalDir, bool quiet = false)
@@ -195,7 +208,7 @@ namespace ZenneLix.Command
 
 				if (initiParams.Option != null && initiParams.Option.IsFilter(srcCloudItem, dstLocalItem))
 				{
-					LogUtil.Log("FTP file \"" + dstLocalItem.Name + "\" has been skipped downloading.", true);
+					LogUtil.Log("FTP file \"" + srcCloudItem.Name + "\" has been skipped downloading.", true);
 					continue;
 				}
 
@@ -232,6 +245,7 @@ namespace ZenneLix.Command
                         {
                             IFTPClient _ftpClient = ZenneLix.FTPClient.FTPClientPool.GetClient();
                             DownloadFile(_ftpClient, srcFileName, dstToLocalDir, srcModified, quiet);
+                            ZenneLix.FTPClient.FTPClientPool.Enqueue(_ftpClient);
                         }, true);
                     }
                     else
@@ -319,8 +333,8 @@ namespace ZenneLix.Command
 							continue;
 					}
 
-					// Remote subfolders are not created here; the client's upload is relied on to
-					// create missing paths.
+					// Remote subfolders are made here, as SFTP's upload does not make missing paths.
+					ftpClient.CreateDirectory(destFTPDir + "/" + FileSystemUtil.GetThisName(paths[i]));
 					UploadFolder(paths[i], destFTPDir + "/" + FileSystemUtil.GetThisName(paths[i]), pTask, quiet);
                 }
             }

@@ -68,9 +68,8 @@ namespace ZenneLix.Command
 					command = new CMD_MKDIR();
 					break;
 
-				// "!MKDIR" is mapped to the local RMDIR handler, the same one used for "!RMDIR".
 				case "!MKDIR":
-					command = new CMD_LOCAL_RMDIR();
+					command = new CMD_LOCAL_MKDIR();
 					break;
 
 				case "RM":
