@@ -43,7 +43,8 @@ AuthUserFile $BASE/run/passwd
 AuthGroupFile $BASE/run/group
 RequireValidShell off
 DefaultRoot ~
-AllowOverwrite on"
+AllowOverwrite on
+AllowStoreRestart on"
 TLS="TLSRSACertificateFile $BASE/keys/server.crt
 TLSRSACertificateKeyFile $BASE/keys/server.key
 TLSProtocol TLSv1.2 TLSv1.3
@@ -61,6 +62,7 @@ Port 2121
 PidFile $BASE/run/proftpd.pid
 ScoreboardFile $BASE/run/proftpd.scoreboard
 SystemLog $BASE/run/proftpd.log
+ExtendedLog $BASE/run/auth.log AUTH
 WtmpLog off
 MaxInstances 100
 $AUTH

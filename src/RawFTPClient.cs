@@ -193,6 +193,8 @@ namespace ZenneLix
                     }
                 }
             }
+            // FluentFTP leaves the server's transfer reply to be read after the stream closes.
+            ftpClient.GetReply();
         }
         public FtpReply DeleteFilesOlderThan(int olderThanDays, bool getNumberOnly = false, string moveToTrash = "", string recursive = "")
         {

@@ -212,7 +212,7 @@ namespace ZenneLix
 
         public void Append(string localFile, string remoteFile)
         {
-			using (SftpFileStream ostream = sftpClient.Open(remoteFile, FileMode.Append))
+			using (SftpFileStream ostream = sftpClient.Open(remoteFile, FileMode.Append, FileAccess.Write))
 			{
 				using (Stream istream = new FileStream(localFile, FileMode.Open, FileAccess.Read))
 				{

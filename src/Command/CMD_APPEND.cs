@@ -16,7 +16,7 @@ namespace ZenneLix.Command
         protected override int Process(string ftp_params)
         {
             string[] paths = GetPathsByLocalPath(ftp_params);
-            ftpClient.Append(paths[0], paths[1]);
+            ftpClient.Append(paths[0], FileSystemUtil.ChangePath(ftpClient.GetWorkingDirectory(), paths[1]));
             Output("Appended: " + paths[0] + " to " + paths[1]);
             return 0;
         }

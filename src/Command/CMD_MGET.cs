@@ -20,6 +20,7 @@ namespace ZenneLix.Command
         {
             string[] paths = FileSystemUtil.GetStringArray(ftp_params, ' ');
             string localFolder = paths.Length > 1 ? paths[1] : Directory.GetCurrentDirectory();
+            Directory.CreateDirectory(localFolder);
 
             int ret = 0;
             foreach (FtpListItem item in GetMatchFiles(paths[0]))
