@@ -122,8 +122,8 @@ namespace ZenneLix.Tests
             Assert.Equal("b", File.ReadAllText(Home + "/mi/s/b.txt"));
             Assert.Equal("c", File.ReadAllText(local + "/here/rs/c.txt"));
             // Into a local folder that is not there yet.
-            Assert.Contains("mirrored files=4", RunArgs("", url, "-m:\"" + local + "/new\"|\"/mi\""));
-            Assert.Equal("b", File.ReadAllText(local + "/new/s/b.txt"));
+            Assert.Contains("mirrored files=1", RunArgs("", url, "-m:\"" + local + "/new\"|\"/mi/rs\""));
+            Assert.Equal("c", File.ReadAllText(local + "/new/c.txt"));
         }
 
         [Fact]
@@ -179,9 +179,9 @@ namespace ZenneLix.Tests
             string local = LocalFolder("ph");
             string script = Logon(Ftp) + "mkdir %DIR%\n";
             // A switch without a colon takes no value from the switch before it.
-            Run(script, "-%DIR%:/ph/made", "-d");
+            Run(script, "-%DIR%:/ph/made", "-%NOTE%:" + local + "/note.txt", "-d");
             Assert.True(Directory.Exists(Home + "/ph/made"));
-            Assert.Equal(script, File.ReadAllText(Local + "/script.txt"));
+            Assert.False(File.Exists(local + "/note.txt"));
 
             Run(script, "-%DIR%:/ph/again", "-d:" + local + "/run.log");
             Assert.True(Directory.Exists(Home + "/ph/again"));

@@ -28,20 +28,20 @@ namespace ZenneLix.Tests
             try
             {
                 Directory.SetCurrentDirectory(Servers + "/keys");
-                Assert.Contains("logged on", Run("open sftp://alice@localhost:2222,id_rsa\npwd\n"));
+                Assert.Contains("logged on ftp server localhost successfully.", Run("open sftp://alice@localhost:2222,id_rsa\npwd\n"));
+                // A rooted key path stays as given.
+                Assert.Contains("logged on ftp server localhost successfully.", Run("open sftp://alice@localhost:2222," + Servers + "/keys/id_rsa\npwd\n"));
             }
             finally
             {
                 Directory.SetCurrentDirectory(current);
             }
-            // A rooted key path stays as given.
-            Assert.Contains("logged on", Run("open sftp://alice@localhost:2222," + Servers + "/keys/id_rsa\npwd\n"));
         }
 
         [Fact]
         public void OpenTakesPortAfterHost()
         {
-            Assert.Contains("logged on", Run("open localhost 2121\nalice\nsecret\ndisconnect\n"));
+            Assert.Contains("logged on ftp server localhost successfully.", Run("open localhost 2121\nalice\nsecret\ndisconnect\n"));
         }
 
         [Fact]
