@@ -163,6 +163,14 @@ namespace ZenneLix
             {
                 LogUtil.Log (exCore.Message, true);
             }
+            finally
+            {
+                // Closed before the process ends, as the runtime's own close of a TLS session
+                // at exit waits until it gives up.
+                if (ftpClient != null && ftpClient.LoggedIn)
+                    ftpClient.Close();
+                ZenneLix.FTPClient.FTPClientPool.Close();
+            }
         }
 
         /// <summary>

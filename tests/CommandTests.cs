@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -47,9 +48,10 @@ namespace ZenneLix.Tests
             Write(local + "/pat/x1.txt", "x1");
             Write(local + "/pat/x2.txt", "x2");
             Write(local + "/pat/y.log", "y");
-            string output = Run(Logon(url) + "upload " + local + "/up /tr\nupload " + local + "/up /tr\n"
+            // The download's local folder is relative to the program's working folder.
+            string output = InFolder(local, () => Run(Logon(url) + "upload " + local + "/up /tr\nupload " + local + "/up /tr\n"
                 + "upload " + local + "/pat/y.log /tr\nmput " + local + "/pat/x*.txt /tr\n"
-                + "mget /tr/x*.txt " + local + "/mg\ndownload /tr/up " + local + "/dl\n");
+                + "mget /tr/x*.txt " + local + "/mg\ndownload /tr/up dl\n"));
 
             Assert.DoesNotContain("aborted", output);
             Assert.Equal("c", File.ReadAllText(Home + "/tr/up/s/t/c.txt"));
@@ -58,6 +60,7 @@ namespace ZenneLix.Tests
             Assert.Equal(new[] { "x1.txt", "x2.txt" }, Directory.GetFiles(local + "/mg").Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal("c", File.ReadAllText(local + "/dl/up/s/t/c.txt"));
             Assert.Equal("a", File.ReadAllText(local + "/dl/up/a.txt"));
+            NoBackslashNames(local);
         }
 
         [Fact]
@@ -108,6 +111,7 @@ namespace ZenneLix.Tests
         [Theory]
         [InlineData("ftp://alice:secret@localhost:2121")]
         [InlineData("sftp://alice:secret@localhost:2222")]
+        [InlineData("ftpes://alice:secret@localhost:2121")]
         public void MirrorSwitchSyncsBothWays(string url)
         {
             RemoteFolder("mi");
@@ -118,9 +122,14 @@ namespace ZenneLix.Tests
             Write(local + "/here/a.txt", "a");
             Write(local + "/here/s/b.txt", "b");
 
-            Assert.Contains("mirrored files=4", RunArgs("", url, "-m:\"" + local + "/here\"|\"/mi\""));
+            Stopwatch watch = Stopwatch.StartNew();
+            // A local folder relative to the program's working folder.
+            Assert.Contains("mirrored files=4", InFolder(local, () => RunArgs("", url, "-m:\"here\"|\"/mi\"")));
+            // The session and the pooled connections are closed before the program ends.
+            Assert.InRange(watch.Elapsed.TotalSeconds, 0, 20);
             Assert.Equal("b", File.ReadAllText(Home + "/mi/s/b.txt"));
             Assert.Equal("c", File.ReadAllText(local + "/here/rs/c.txt"));
+            NoBackslashNames(local);
             // Into a local folder that is not there yet.
             Assert.Contains("mirrored files=1", RunArgs("", url, "-m:\"" + local + "/new\"|\"/mi/rs\""));
             Assert.Equal("c", File.ReadAllText(local + "/new/c.txt"));

@@ -63,6 +63,27 @@ namespace ZenneLix.Tests
             }
         }
 
+        /// <summary>Runs the program from the given working folder.</summary>
+        public static string InFolder(string folder, Func<string> run)
+        {
+            string current = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(folder);
+            try
+            {
+                return run();
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(current);
+            }
+        }
+
+        /// <summary>No folder whose name holds a backslash was made below the folder.</summary>
+        public static void NoBackslashNames(string folder)
+        {
+            Assert.DoesNotContain(Directory.GetFileSystemEntries(folder, "*", SearchOption.AllDirectories), path => path.Contains("\\"));
+        }
+
         /// <summary>An empty folder in alice's home; returns its path as the server shows it.</summary>
         public static string RemoteFolder(string name)
         {

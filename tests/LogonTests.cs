@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using Xunit;
 using static ZenneLix.Tests.Harness;
@@ -13,35 +14,29 @@ namespace ZenneLix.Tests
         [InlineData("sftp://localhost:2222")]
         public void ScriptLogsOnAndPrintsFolderAndVersion(string url)
         {
-            // Ending with disconnect spares the TLS sessions a slow close when Mono exits.
-            string output = Run(Logon(url) + "pwd\nver\ndisconnect\n");
+            Stopwatch watch = Stopwatch.StartNew();
+            string output = Run(Logon(url) + "pwd\nver\nquit\n");
+            // The connection is closed before the program ends, so a TLS session ends at once.
+            Assert.InRange(watch.Elapsed.TotalSeconds, 0, 20);
             Assert.Contains("User(alice) logged on ftp server localhost successfully.", output);
             Assert.Contains("\n/\n", output);
             Assert.Contains("Version 1.0.0", output);
-            Assert.Contains("Connection closed.", output);
         }
 
         [Fact]
         public void SftpLogsOnWithKeyFileRelativeOrRooted()
         {
-            string current = Directory.GetCurrentDirectory();
-            try
-            {
-                Directory.SetCurrentDirectory(Servers + "/keys");
-                Assert.Contains("logged on ftp server localhost successfully.", Run("open sftp://alice@localhost:2222,id_rsa\npwd\n"));
-                // A rooted key path stays as given.
-                Assert.Contains("logged on ftp server localhost successfully.", Run("open sftp://alice@localhost:2222," + Servers + "/keys/id_rsa\npwd\n"));
-            }
-            finally
-            {
-                Directory.SetCurrentDirectory(current);
-            }
+            Assert.Contains("logged on ftp server localhost successfully.", InFolder(Servers + "/keys", () => Run("open sftp://alice@localhost:2222,id_rsa\npwd\n")));
+            // A rooted key path stays as given.
+            Assert.Contains("logged on ftp server localhost successfully.", Run("open sftp://alice@localhost:2222," + Servers + "/keys/id_rsa\npwd\n"));
         }
 
         [Fact]
         public void OpenTakesPortAfterHost()
         {
-            Assert.Contains("logged on ftp server localhost successfully.", Run("open localhost 2121\nalice\nsecret\ndisconnect\n"));
+            string output = Run("open localhost 2121\nalice\nsecret\ndisconnect\n");
+            Assert.Contains("logged on ftp server localhost successfully.", output);
+            Assert.Contains("Connection closed.", output);
         }
 
         [Fact]

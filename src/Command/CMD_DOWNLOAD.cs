@@ -30,7 +30,9 @@ namespace ZenneLix.Command
             // falls back to the remote working or current local directory.
             string[] paths = FileSystemUtil.GetStringArray(ftp_params, ' ');
             string srcFTPPath = FileSystemUtil.ChangePath(ftpClient.GetWorkingDirectory(), paths == null ? null : paths[0]);
-            string destLocalDir = (paths != null && paths.Length > 1) ? paths[1] : Directory.GetCurrentDirectory();
+            // A relative local folder is made full, as Mono maps the backslashes joined below
+            // only in a rooted path.
+            string destLocalDir = (paths != null && paths.Length > 1) ? Path.GetFullPath(paths[1]) : Directory.GetCurrentDirectory();
 
             // A remote path is a folder when its parent lists it as one; the root has no parent
             // and is a folder.

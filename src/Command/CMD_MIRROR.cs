@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace ZenneLix.Command
 {
@@ -17,7 +18,9 @@ namespace ZenneLix.Command
         protected override int Process(string ftp_params)
         {
             string[] paths = FileSystemUtil.GetStringArray(ftp_params, ' ');
-            new FTPMirror(ftpClient, initiParams).StartFolderMirror(paths[0], paths[1]);
+            // A full local folder, as Mono maps the backslashes that the mirror joins only in a
+            // rooted path.
+            new FTPMirror(ftpClient, initiParams).StartFolderMirror(Path.GetFullPath(paths[0]), paths[1]);
             return 0;
         }
     }

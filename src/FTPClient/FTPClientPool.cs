@@ -50,5 +50,17 @@ namespace ZenneLix.FTPClient
                 m_idle.Enqueue(client);
             }
         }
+
+        /// <summary>
+        /// Closes the idle clients and takes them out of the pool.
+        /// </summary>
+        public static void Close()
+        {
+            lock (m_lock)
+            {
+                while (m_idle.Count > 0)
+                    m_idle.Dequeue().Close();
+            }
+        }
     }
 }
