@@ -27,30 +27,34 @@ namespace ZenneLix
             return client.GetListing(path, options | FtpListOption.ForceList).Select(item => item.Input).ToList();
         }
 
-        public static FtpReply DeleteFilesOlderThan(this FtpClient client, int olderThanDays, bool getNumberOnly, string moveToTrash, string recursive)
+        /// <summary>
+        /// The housekeeping below is written once over IFTPClient; RawFTPClient and SFTPClient
+        /// call it with themselves.
+        /// </summary>
+        public static FtpReply DeleteFilesOlderThan(IFTPClient client, int olderThanDays, bool getNumberOnly, string moveToTrash, string recursive)
         {
             return DeleteFilesBefore(client, DateTime.Now.AddDays(-olderThanDays), getNumberOnly, moveToTrash, recursive);
         }
 
-        public static FtpReply DeleteFilesOlderThan(this FtpClient client, string olderThan, bool getNumberOnly, string moveToTrash, string recursive)
+        public static FtpReply DeleteFilesOlderThan(IFTPClient client, string olderThan, bool getNumberOnly, string moveToTrash, string recursive)
         {
             return DeleteFilesBefore(client, DateTime.Parse(olderThan), getNumberOnly, moveToTrash, recursive);
         }
 
-        public static FtpReply ArchiveFilesOlderThan(this FtpClient client, int olderThanDays)
+        public static FtpReply ArchiveFilesOlderThan(IFTPClient client, int olderThanDays)
         {
-            return client.DeleteFilesOlderThan(olderThanDays, false, "archive", "");
+            return DeleteFilesOlderThan(client, olderThanDays, false, "archive", "");
         }
 
-        public static FtpReply ArchiveFilesOlderThan(this FtpClient client, string olderThan)
+        public static FtpReply ArchiveFilesOlderThan(IFTPClient client, string olderThan)
         {
-            return client.DeleteFilesOlderThan(olderThan, false, "archive", "");
+            return DeleteFilesOlderThan(client, olderThan, false, "archive", "");
         }
 
         /// <summary>
         /// Deletes the files of the working folder but the numNewest newest.
         /// </summary>
-        public static FtpReply DeleteAllFilesExceptNewest(this FtpClient client, int numNewest)
+        public static FtpReply DeleteAllFilesExceptNewest(IFTPClient client, int numNewest)
         {
             int count = 0;
             foreach (FtpListItem item in client.GetListing(client.GetWorkingDirectory())
@@ -66,9 +70,10 @@ namespace ZenneLix
         /// <summary>
         /// Counts, deletes or moves into moveToTrash (relative to the working folder) the files of
         /// the working folder modified before the given time, and those of its subfolders but the
-        /// trash folder when recursive is not empty.
+        /// trash folder when recursive is not empty. A file of the same name in the trash is
+        /// replaced.
         /// </summary>
-        private static FtpReply DeleteFilesBefore(FtpClient client, DateTime before, bool getNumberOnly, string moveToTrash, string recursive)
+        private static FtpReply DeleteFilesBefore(IFTPClient client, DateTime before, bool getNumberOnly, string moveToTrash, string recursive)
         {
             string folder = client.GetWorkingDirectory();
             string trash = string.IsNullOrEmpty(moveToTrash) ? "" : FileSystemUtil.ChangePath(folder, moveToTrash);
@@ -79,9 +84,10 @@ namespace ZenneLix
             {
                 foreach (FtpListItem item in client.GetListing(folders.Dequeue()))
                 {
+                    // SFTP listings hold "." and "..", which are not walked.
                     if (item.Type == FtpFileSystemObjectType.File && item.Modified < before)
                         files.Add(item);
-                    else if (item.Type == FtpFileSystemObjectType.Directory && !string.IsNullOrEmpty(recursive) && item.FullName != trash)
+                    else if (item.Type == FtpFileSystemObjectType.Directory && !string.IsNullOrEmpty(recursive) && item.FullName != trash && item.Name != "." && item.Name != "..")
                         folders.Enqueue(item.FullName);
                 }
             }
@@ -95,7 +101,13 @@ namespace ZenneLix
                     if (trash == "")
                         client.DeleteFile(item.FullName);
                     else
-                        client.MoveFile(item.FullName, trash + "/" + item.Name, FtpRemoteExists.Overwrite);
+                    {
+                        string errmsg;
+                        if (client.GetListing(trash).Any(old => old.Name == item.Name))
+                            client.DeleteFile(trash + "/" + item.Name);
+                        if (!client.RenameFile(item.FullName, trash + "/" + item.Name, out errmsg))
+                            throw new Exception(errmsg);
+                    }
                 }
             }
 

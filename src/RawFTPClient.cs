@@ -198,27 +198,27 @@ namespace ZenneLix
         }
         public FtpReply DeleteFilesOlderThan(int olderThanDays, bool getNumberOnly = false, string moveToTrash = "", string recursive = "")
         {
-            return ftpClient.DeleteFilesOlderThan(olderThanDays, getNumberOnly, moveToTrash, recursive);
+            return Extension.DeleteFilesOlderThan(this, olderThanDays, getNumberOnly, moveToTrash, recursive);
         }
 
         public FtpReply DeleteFilesOlderThan(string olderThanDays, bool getNumberOnly = false, string moveToTrash = "", string recursive = "")
         {
-            return ftpClient.DeleteFilesOlderThan(olderThanDays, getNumberOnly, moveToTrash, recursive);
+            return Extension.DeleteFilesOlderThan(this, olderThanDays, getNumberOnly, moveToTrash, recursive);
         }
 
         public FtpReply DeleteAllFilesExceptNewest(int numNewest)
         {
-            return ftpClient.DeleteAllFilesExceptNewest(numNewest);
+            return Extension.DeleteAllFilesExceptNewest(this, numNewest);
         }
 
         public FtpReply ArchiveFilesOlderThan(int olderThanDays)
         {
-            return ftpClient.ArchiveFilesOlderThan(olderThanDays);
+            return Extension.ArchiveFilesOlderThan(this, olderThanDays);
         }
 
         public FtpReply ArchiveFilesOlderThan(string olderThanDays)
         {
-            return ftpClient.ArchiveFilesOlderThan(olderThanDays);
+            return Extension.ArchiveFilesOlderThan(this, olderThanDays);
         }
 
         public void Close()

@@ -238,27 +238,27 @@ namespace ZenneLix
 
         public FluentFTP.FtpReply DeleteFilesOlderThan(int olderThanDays, bool getNumberOnly = false, string moveToTrash = "", string recursive = "")
         {
-            throw new NotImplementedException();
+            return Extension.DeleteFilesOlderThan(this, olderThanDays, getNumberOnly, moveToTrash, recursive);
         }
 
         public FluentFTP.FtpReply DeleteFilesOlderThan(string olderThanDays, bool getNumberOnly = false, string moveToTrash = "", string recursive = "")
         {
-            throw new NotImplementedException();
+            return Extension.DeleteFilesOlderThan(this, olderThanDays, getNumberOnly, moveToTrash, recursive);
         }
 
         public FluentFTP.FtpReply DeleteAllFilesExceptNewest(int numNewest)
         {
-            throw new NotImplementedException();
+            return Extension.DeleteAllFilesExceptNewest(this, numNewest);
         }
 
         public FluentFTP.FtpReply ArchiveFilesOlderThan(int olderThanDays)
         {
-            throw new NotImplementedException();
+            return Extension.ArchiveFilesOlderThan(this, olderThanDays);
         }
 
         public FluentFTP.FtpReply ArchiveFilesOlderThan(string olderThanDays)
         {
-            throw new NotImplementedException();
+            return Extension.ArchiveFilesOlderThan(this, olderThanDays);
         }
 
         #endregion IFTPClient interface

@@ -82,8 +82,10 @@ namespace ZenneLix.Tests
             Assert.Contains("mirror local-folder remote-folder", output);
         }
 
-        [Fact]
-        public void HousekeepingCommands()
+        [Theory]
+        [InlineData(Ftp)]
+        [InlineData(Sftp)]
+        public void HousekeepingCommands(string url)
         {
             RemoteFolder("hk");
             string hk = Home + "/hk";
@@ -93,9 +95,11 @@ namespace ZenneLix.Tests
             Write(hk + "/new1.txt", "", 1);
             Write(hk + "/new0.txt", "");
             Write(hk + "/sub/sub10.txt", "", 10);
+            // A file of the same name in the trash is replaced.
+            Write(hk + "/trash/old10.txt", "before");
             ServerOwns();
             Func<double, string> time = days => "\"" + DateTime.Now.AddDays(days).ToString("yyyy-MM-dd HH:mm:ss") + "\"";
-            string output = Run(Logon(Ftp) + "cd /hk\nnum_ofd 3\nnum_ofd 3 -r\nnum_oft " + time(-7) + "\n"
+            string output = Run(Logon(url) + "cd /hk\nnum_ofd 3\nnum_ofd 3 -r\nnum_oft " + time(-7) + "\n"
                 + "del_ofd 7 trash -r\narch_oft " + time(-4.5) + "\narch_ofd 3\ndel_ofx 1\ndel_oft " + time(1) + "\n");
 
             Assert.Contains("3 file(s) older than", output);
@@ -103,6 +107,7 @@ namespace ZenneLix.Tests
             Assert.Contains("1 file(s) older than", output);
             Assert.Contains("moved to /hk/trash", output);
             Assert.Equal(new[] { "old10.txt", "sub10.txt" }, Directory.GetFiles(hk + "/trash").Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal("", File.ReadAllText(hk + "/trash/old10.txt"));
             Assert.Equal(new[] { "old4.txt", "old5.txt" }, Directory.GetFiles(hk + "/archive").Select(Path.GetFileName).OrderBy(n => n));
             Assert.Empty(Directory.GetFiles(hk));
             Assert.Empty(Directory.GetFiles(hk + "/sub"));
