@@ -246,7 +246,7 @@ namespace ZenneLix
 
         public void PrintUsage()
         {
-            Console.WriteLine(@"Usage: ZenneLix.exe [host-url [port]] [switches]
+            Console.WriteLine(@"Usage: ZenneLix.exe [switches] [host-url [port]]
   host-url              ftp://, ftps:// (implicit TLS), ftpes:// (explicit TLS, the default) or
                         sftp://, as scheme://[user[:password]@]host[:port][,private-key-file]
 Switches:
