@@ -206,6 +206,7 @@ namespace ZenneLix.Tests
         [InlineData("", "pwd\n", "Not logon; please enter: open FTPServerName")]
         [InlineData(Ftp, "cd\n", "Syntax error. cd remote-folder")]
         [InlineData(Ftp, "get /missing.txt " + "/tmp/missing.txt\n", "Failed to download: /missing.txt")]
+        [InlineData(Ftp, "put /nonexistent/none.txt\n", "The command PUT failed.")]
         [InlineData(Ftp, "foo bar\n", "Invalid command: FOO.")]
         public void MistakeStopsScript(string url, string command, string message)
         {

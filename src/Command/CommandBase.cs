@@ -393,14 +393,15 @@ namespace ZenneLix.Command
         }
 
         /// <summary>
-        /// destFTPDir is passed to the client as the remote path; returns false on any exception
-        /// after logging it.
+        /// destFTPDir is passed to the client as the remote path; returns false when the client
+        /// fails, or on any exception after logging it.
         /// </summary>
         protected bool UploadFile(IFTPClient _ftpClient, string srcLocalFilePath, string destFTPDir, bool quiet = false)
         {
             try
             {
-                _ftpClient.UploadFile(srcLocalFilePath, destFTPDir);
+                if (!_ftpClient.UploadFile(srcLocalFilePath, destFTPDir))
+                    return false;
                 if (!quiet)
                     LogUtil.Log("Uploaded: " + srcLocalFilePath + " to " + destFTPDir, true);
             }
