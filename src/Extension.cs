@@ -70,8 +70,7 @@ namespace ZenneLix
         /// <summary>
         /// Counts, deletes or moves into moveToTrash (relative to the working folder) the files of
         /// the working folder modified before the given time, and those of its subfolders but the
-        /// trash folder when recursive is not empty. A file of the same name in the trash is
-        /// replaced.
+        /// trash folder when recursive is not empty.
         /// </summary>
         private static FtpReply DeleteFilesBefore(IFTPClient client, DateTime before, bool getNumberOnly, string moveToTrash, string recursive)
         {
@@ -94,8 +93,13 @@ namespace ZenneLix
 
             if (!getNumberOnly)
             {
+                // The names in the trash, whose files are replaced.
+                HashSet<string> trashed = new HashSet<string>();
                 if (trash != "")
+                {
                     client.CreateDirectory(trash);
+                    trashed.UnionWith(client.GetListing(trash).Select(old => old.Name));
+                }
                 foreach (FtpListItem item in files)
                 {
                     if (trash == "")
@@ -103,7 +107,7 @@ namespace ZenneLix
                     else
                     {
                         string errmsg;
-                        if (client.GetListing(trash).Any(old => old.Name == item.Name))
+                        if (!trashed.Add(item.Name))
                             client.DeleteFile(trash + "/" + item.Name);
                         if (!client.RenameFile(item.FullName, trash + "/" + item.Name, out errmsg))
                             throw new Exception(errmsg);
