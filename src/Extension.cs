@@ -83,10 +83,9 @@ namespace ZenneLix
             {
                 foreach (FtpListItem item in client.GetListing(folders.Dequeue()))
                 {
-                    // SFTP listings hold "." and "..", which are not walked.
                     if (item.Type == FtpFileSystemObjectType.File && item.Modified < before)
                         files.Add(item);
-                    else if (item.Type == FtpFileSystemObjectType.Directory && !string.IsNullOrEmpty(recursive) && item.FullName != trash && item.Name != "." && item.Name != "..")
+                    else if (item.Type == FtpFileSystemObjectType.Directory && !string.IsNullOrEmpty(recursive) && item.FullName != trash)
                         folders.Enqueue(item.FullName);
                 }
             }

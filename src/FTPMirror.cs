@@ -40,10 +40,16 @@ namespace ZenneLix
 
         public void StartFolderMirror(string localFolder, string cloudFolder)
         {
-            StartMirror(localFolder, cloudFolder);
-            // Transfers are only queued during the walk; this waits for every queued task before
-            // the summary line.
-            pTask.WaitToFinish();
+            try
+            {
+                StartMirror(localFolder, cloudFolder);
+            }
+            finally
+            {
+                // Transfers are only queued during the walk; this waits for every queued task
+                // before the summary line, or before a failed walk's error goes up.
+                pTask.WaitToFinish();
+            }
             LogUtil.Log(string.Format("Two folders have been mirrored, source={0}, destination={1}, mirrored files={2}", localFolder, cloudFolder, synced), true);
         }
 
@@ -67,9 +73,10 @@ namespace ZenneLix
             }
             catch
             {
-                // Likewise, a remote folder that cannot be listed is created, and everything local
-                // is uploaded.
+                // Likewise, a missing remote folder is created, and everything local is uploaded;
+                // one that is there but still cannot be listed stops the mirror.
                 ftpClient.CreateDirectory(cloudFolder);
+                cloudObjs = ftpClient.GetListing(cloudFolder);
             }
 
             Dictionary<string, SyncItem> syncItems = new Dictionary<string, SyncItem>();
@@ -161,8 +168,14 @@ namespace ZenneLix
                             // Each task borrows a pooled connection; the single shared client is
                             // not used from several threads.
                             IFTPClient client = FTPClientPool.GetClient();
-                            client.UploadFile(localpath, despath);
-                            FTPClientPool.Enqueue(client);
+                            try
+                            {
+                                client.UploadFile(localpath, despath);
+                            }
+                            finally
+                            {
+                                FTPClientPool.Enqueue(client);
+                            }
                             LogUtil.Log("File uploaded, src=" + localpath + ", dst=" + despath, true);
                             return;
                         }, true);
@@ -174,8 +187,14 @@ namespace ZenneLix
                         pTask.AddTask<bool>((ret) =>
                         {
                             IFTPClient client = FTPClientPool.GetClient();
-                            client.DownloadFile(localpath, despath);
-                            FTPClientPool.Enqueue(client);
+                            try
+                            {
+                                client.DownloadFile(localpath, despath);
+                            }
+                            finally
+                            {
+                                FTPClientPool.Enqueue(client);
+                            }
                             // Sets the local time to the remote one so both copies compare equal
                             // on the next run.
                             File.SetLastWriteTime(localpath, item.Modified);

@@ -26,15 +26,15 @@ namespace ZenneLix {
             {
                 //change xx/somefolder/../ to xx/ 
 
-                int i = path.IndexOf("/..");
+                int i = (path + "/").IndexOf("/../");
                 if (i < 0)
                 {
                     break;
                 }
 
                 string s1 = path.Substring(0, i); //xx/somefolder, or empty string
-                // Skips the three characters of "/..". Because of this, a name that starts with
-                // "..", such as "/..x", is also treated as a parent step.
+                // Skips the three characters of "/..", found only before "/" or the end, so a name
+                // that starts with "..", such as "/..x", is not taken as a parent step.
                 string s2 = path.Substring(i + 3); //empty string, or s2 begin with /
 
                 //handle s1
@@ -195,6 +195,7 @@ namespace ZenneLix {
             p.Start();
             string output = p.StandardOutput.ReadToEnd();
             p.WaitForExit();
+            p.Dispose();
 
             return output;
         }

@@ -152,6 +152,8 @@ namespace ZenneLix
 			List<FluentFTP.FtpListItem> itemList = new List<FluentFTP.FtpListItem>();
 			foreach (SftpFile sftpFile in lsList)
 			{
+				if (sftpFile.Name == "." || sftpFile.Name == "..")
+					continue;
 				// Converts SSH.NET entries to FtpListItem so the mirror code can compare both
 				// protocols the same way.
 				itemList.Add(new FluentFTP.FtpListItem() { Name = sftpFile.Name, FullName = sftpFile.FullName, Size = sftpFile.Length, Modified = sftpFile.LastWriteTime, Type = sftpFile.IsDirectory ? FluentFTP.FtpFileSystemObjectType.Directory : FluentFTP.FtpFileSystemObjectType.File });
@@ -206,7 +208,15 @@ namespace ZenneLix
         public bool RenameFile(string renFrom, string renTo, out string errmsg)
         {
             errmsg = "";
-			sftpClient.RenameFile(renFrom, renTo);
+			try
+			{
+				sftpClient.RenameFile(renFrom, renTo);
+			}
+			catch (Exception ex)
+			{
+				errmsg = ex.Message;
+				return false;
+			}
 			return true;
         }
 

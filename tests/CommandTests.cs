@@ -31,6 +31,7 @@ namespace ZenneLix.Tests
             // A fetched file replaces the older local copy.
             Assert.Equal("local file", File.ReadAllText(local + "/old.txt"));
             Assert.Contains("\na.txt\n", output);
+            Assert.DoesNotContain("\n..\n", output);
             Assert.Contains("\t<DIR>\tsub\n", output);
             Assert.Contains("\t10\ta.txt\n", output);
             Assert.Contains("c.txt\n", output);
@@ -141,20 +142,45 @@ namespace ZenneLix.Tests
         }
 
         [Fact]
+        public void MirrorFailuresKeepPooledConnectionsAndRemoteFiles()
+        {
+            RemoteFolder("mf");
+            string[] locked = Enumerable.Range(0, 5).Select(i => Write(Home + "/mf/locked" + i + ".txt", "l")).ToArray();
+            Write(Home + "/mf/hidden/a.txt", "remote, newer");
+            ServerOwns();
+            Directory.CreateDirectory(Home + "/mf/ro");
+            Process.Start("chmod", "000 " + string.Join(" ", locked)).WaitForExit();
+            Process.Start("chmod", "333 " + Home + "/mf/hidden").WaitForExit();
+            string local = LocalFolder("mf");
+            for (int i = 0; i < 5; i++)
+                Write(local + "/ro/a" + i + ".txt", "a");
+
+            // More failed transfers than pooled connections: each gives its connection back.
+            int before = Logons();
+            Assert.Contains("mirrored files=10", RunArgs("", "ftp://alice:secret@localhost:2121", "-m:\"" + local + "\"|\"/mf\""));
+            Assert.Equal(5, Logons() - before);
+            // A folder that is there but cannot be listed stops the mirror; its files stay.
+            Write(local + "/hidden/a.txt", "local, older", 5);
+            string output = RunArgs("", "sftp://alice:secret@localhost:2222", "-m:\"" + local + "/hidden\"|\"/mf/hidden\"");
+            Assert.Contains("Permission denied", output);
+            Assert.DoesNotContain("mirrored files", output);
+            Assert.Equal("remote, newer", File.ReadAllText(Home + "/mf/hidden/a.txt"));
+        }
+
+        [Fact]
         public void ParallelTransfersReusePooledConnections()
         {
             RemoteFolder("mt");
             string local = LocalFolder("mt");
             for (int i = 0; i < 8; i++)
                 Write(local + "/up/f" + i + ".txt", "f" + i);
-            string auth = Servers + "/run/auth.log";
-            int before = File.ReadAllLines(auth).Count(l => l.Contains("PASS"));
+            int before = Logons();
             Run(Logon(Ftp) + "upload -q " + local + "/up /mt\ndownload /mt/up " + local + "/dl\n", "-mt:3");
 
             Assert.Equal(8, Directory.GetFiles(Home + "/mt/up").Length);
             Assert.Equal("f7", File.ReadAllText(local + "/dl/up/f7.txt"));
             // The session and three pooled connections.
-            Assert.Equal(4, File.ReadAllLines(auth).Count(l => l.Contains("PASS")) - before);
+            Assert.Equal(4, Logons() - before);
         }
 
         [Fact]
@@ -217,7 +243,7 @@ namespace ZenneLix.Tests
         }
 
         [Fact]
-        public void SftpFolderCallsAnswer200()
+        public void SftpCallsAnswerAsFtpDoes()
         {
             SFTPClient client = new SFTPClient();
             client.SetFTPHost("localhost", 2222);
@@ -226,6 +252,9 @@ namespace ZenneLix.Tests
             Assert.Equal("200", client.CreateDirectory("/sd/x").Code);
             Assert.Equal("200", client.CreateDirectory("/sd/x").Code);
             Assert.Equal("200", client.DeleteDirectory("/sd/x").Code);
+            string error;
+            Assert.False(client.RenameFile("/sd/none.txt", "/sd/y.txt", out error));
+            Assert.Contains("No such file", error);
             client.Close();
         }
     }

@@ -106,6 +106,12 @@ namespace ZenneLix.Tests
             return path;
         }
 
+        /// <summary>How many logons the servers have taken so far.</summary>
+        public static int Logons()
+        {
+            return File.ReadAllLines(Servers + "/run/auth.log").Count(l => l.Contains("PASS"));
+        }
+
         /// <summary>Files written into the server's folders by the tests go to the server's user.</summary>
         public static void ServerOwns()
         {

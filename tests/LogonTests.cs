@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 using System.IO;
 using Xunit;
@@ -32,10 +33,13 @@ namespace ZenneLix.Tests
         }
 
         [Fact]
-        public void OpenTakesPortAfterHost()
+        public void OpenTakesPortAfterHostAndUserAsksForPassword()
         {
-            string output = Run("open localhost 2121\nalice\nsecret\ndisconnect\n");
-            Assert.Contains("logged on ftp server localhost successfully.", output);
+            Stopwatch watch = Stopwatch.StartNew();
+            string output = Run("open localhost 2121\nalice\nsecret\nuser alice\nsecret\ndisconnect\n");
+            // The session that USER replaces is closed, so the program ends at once.
+            Assert.InRange(watch.Elapsed.TotalSeconds, 0, 20);
+            Assert.Equal(2, output.Split(new[] { "logged on ftp server localhost successfully." }, StringSplitOptions.None).Length - 1);
             Assert.Contains("Connection closed.", output);
         }
 

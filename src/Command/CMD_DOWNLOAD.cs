@@ -20,10 +20,10 @@ namespace ZenneLix.Command
         protected override int Process(string ftp_params)
         {
             bool quiet = false;
-            if (ftp_params != null && ftp_params.StartsWith("-q ", StringComparison.OrdinalIgnoreCase))
+            if (ftp_params != null && (ftp_params + " ").StartsWith("-q ", StringComparison.OrdinalIgnoreCase))
             {
                 quiet = true;
-                ftp_params = ftp_params.Substring(3).Trim();
+                ftp_params = ftp_params.Substring(2).Trim();
             }
 
             // First token is the remote source, second the local target; each missing token

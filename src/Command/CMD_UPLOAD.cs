@@ -21,12 +21,12 @@ namespace ZenneLix.Command
             string srcLocalDir;
             string destFTPDir;
             bool quiet = false;
-            // The "-q " prefix must be stripped before splitting, otherwise "-q" would be taken as
+            // The "-q" prefix must be stripped before splitting, otherwise "-q" would be taken as
             // the source path.
-            if (ftp_params != null && ftp_params.StartsWith("-q ", StringComparison.OrdinalIgnoreCase))
+            if (ftp_params != null && (ftp_params + " ").StartsWith("-q ", StringComparison.OrdinalIgnoreCase))
             {
                 quiet = true;
-                ftp_params = ftp_params.Substring(3).Trim();
+                ftp_params = ftp_params.Substring(2).Trim();
             }
 
             if (!String.IsNullOrEmpty(ftp_params))

@@ -24,12 +24,6 @@ namespace ZenneLix.Command
             if (user.Length >= 2)
                 password = user[1];
 
-            if (String.IsNullOrEmpty(password))
-            {
-                Console.WriteLine("530 Not logged on, user (" + username + ") or password incorrect!");
-                return -2;
-            }
-
             initiParams.Host.Username = username;
             initiParams.Host.Password = password;
 
@@ -53,6 +47,11 @@ namespace ZenneLix.Command
             }
 
             this.ftpServerName = this.ftpServerName.Trim();
+
+            // A session that is replaced is closed first, as a TLS session left open holds up the
+            // end of the program.
+            if (ftpClient != null && ftpClient.LoggedIn)
+                ftpClient.Close();
 
             if (ftpHost.Protocol == ZenneLix.FTPProtocol.SFTP)
                 ftpClient = new SFTPClient();
@@ -79,7 +78,7 @@ namespace ZenneLix.Command
                 if (String.IsNullOrEmpty(ftpHost.Username))
                 {
                     Console.Write("User: (" + ftpHost.Address + "):");
-                    string username = txtReader.ReadLine().Trim();
+                    string username = (txtReader.ReadLine() ?? "").Trim();
                     ftpHost.Username = username;
                 }
 
