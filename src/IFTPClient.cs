@@ -55,11 +55,11 @@ namespace ZenneLix
         bool RenameFile(string srcName, string destName, out String errmsg);
 
         FtpReply DeleteFilesOlderThan(int olderThanDays, bool getNumberOnly = false, string moveToTrash = "", string recursive = "");
-        FtpReply DeleteFilesOlderThan(string t, bool getNumberOnly = false, string moveToTrash = "", string recursive = "");
+        FtpReply DeleteFilesOlderThan(string olderThan, bool getNumberOnly = false, string moveToTrash = "", string recursive = "");
         FtpReply DeleteAllFilesExceptNewest(int numNewest);
 
         FtpReply ArchiveFilesOlderThan(int olderThanDays);
-        FtpReply ArchiveFilesOlderThan(string t);
+        FtpReply ArchiveFilesOlderThan(string olderThan);
 
         /// <summary>
         /// Used to create extra connections for parallel transfers with the same host settings.

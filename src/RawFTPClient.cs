@@ -201,9 +201,9 @@ namespace ZenneLix
             return Extension.DeleteFilesOlderThan(this, olderThanDays, getNumberOnly, moveToTrash, recursive);
         }
 
-        public FtpReply DeleteFilesOlderThan(string olderThanDays, bool getNumberOnly = false, string moveToTrash = "", string recursive = "")
+        public FtpReply DeleteFilesOlderThan(string olderThan, bool getNumberOnly = false, string moveToTrash = "", string recursive = "")
         {
-            return Extension.DeleteFilesOlderThan(this, olderThanDays, getNumberOnly, moveToTrash, recursive);
+            return Extension.DeleteFilesOlderThan(this, olderThan, getNumberOnly, moveToTrash, recursive);
         }
 
         public FtpReply DeleteAllFilesExceptNewest(int numNewest)
@@ -216,9 +216,9 @@ namespace ZenneLix
             return Extension.ArchiveFilesOlderThan(this, olderThanDays);
         }
 
-        public FtpReply ArchiveFilesOlderThan(string olderThanDays)
+        public FtpReply ArchiveFilesOlderThan(string olderThan)
         {
-            return Extension.ArchiveFilesOlderThan(this, olderThanDays);
+            return Extension.ArchiveFilesOlderThan(this, olderThan);
         }
 
         public void Close()

@@ -251,9 +251,9 @@ namespace ZenneLix
             return Extension.DeleteFilesOlderThan(this, olderThanDays, getNumberOnly, moveToTrash, recursive);
         }
 
-        public FluentFTP.FtpReply DeleteFilesOlderThan(string olderThanDays, bool getNumberOnly = false, string moveToTrash = "", string recursive = "")
+        public FluentFTP.FtpReply DeleteFilesOlderThan(string olderThan, bool getNumberOnly = false, string moveToTrash = "", string recursive = "")
         {
-            return Extension.DeleteFilesOlderThan(this, olderThanDays, getNumberOnly, moveToTrash, recursive);
+            return Extension.DeleteFilesOlderThan(this, olderThan, getNumberOnly, moveToTrash, recursive);
         }
 
         public FluentFTP.FtpReply DeleteAllFilesExceptNewest(int numNewest)
@@ -266,9 +266,9 @@ namespace ZenneLix
             return Extension.ArchiveFilesOlderThan(this, olderThanDays);
         }
 
-        public FluentFTP.FtpReply ArchiveFilesOlderThan(string olderThanDays)
+        public FluentFTP.FtpReply ArchiveFilesOlderThan(string olderThan)
         {
-            return Extension.ArchiveFilesOlderThan(this, olderThanDays);
+            return Extension.ArchiveFilesOlderThan(this, olderThan);
         }
 
         #endregion IFTPClient interface
