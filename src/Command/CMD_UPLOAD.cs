@@ -18,7 +18,7 @@ namespace ZenneLix.Command
         
         protected override int Process(string ftp_params)
         {
-            string srcLocalDir;
+            string srcLocalPath;
             string destFTPDir;
             bool quiet = false;
             // The "-q" prefix must be stripped before splitting, otherwise "-q" would be taken as
@@ -40,9 +40,9 @@ namespace ZenneLix.Command
                 // falls back to the current local or remote working directory.
                 string[] paths = FileSystemUtil.GetStringArray(ftp_params, ' ');
                 if (paths != null && paths.Length > 0)
-                    srcLocalDir = paths[0].Trim();
+                    srcLocalPath = paths[0].Trim();
                 else
-                    srcLocalDir = Directory.GetCurrentDirectory();
+                    srcLocalPath = Directory.GetCurrentDirectory();
 
                 if (paths != null && paths.Length > 1)
                     destFTPDir = paths[1].Trim();
@@ -51,13 +51,12 @@ namespace ZenneLix.Command
             }
             else
             {
-                srcLocalDir = Directory.GetCurrentDirectory();
+                srcLocalPath = Directory.GetCurrentDirectory();
                 destFTPDir = ftpClient.GetWorkingDirectory();
             }
 
-            string srcLocalPath = srcLocalDir;
             bool isDir;
-            if (Directory.Exists(srcLocalDir))
+            if (Directory.Exists(srcLocalPath))
                 isDir = true;
             else
                 isDir = false;

@@ -231,12 +231,10 @@ namespace ZenneLix.Command
                 {
                     string srcFileFullPath = srcFTPDir + "/" + fileName;
                     LogUtil.Log("Start downloading file " + srcFileFullPath + "; file=" + srcCloudItem, true);
-                    // Locals are copied before the lambda so each queued task keeps its own path
-                    // and time rather than the loop's current values.
+                    // The time is copied before the lambda so each queued task keeps its own
+                    // rather than the loop's current one.
                     if (pTask.GetMaxTaskNum() > 1)
                     {
-                        string srcFileName = srcFileFullPath;
-                        string dstToLocalDir = destLocalDir;
                         DateTime srcModified = cloudItems[i].Modified;
                         // Initialize is called for every queued file, with the session client and
                         // the worker count.
@@ -244,7 +242,7 @@ namespace ZenneLix.Command
                         pTask.AddTask<bool>((t) =>
                         {
                             IFTPClient _ftpClient = ZenneLix.FTPClient.FTPClientPool.GetClient();
-                            DownloadFile(_ftpClient, srcFileName, dstToLocalDir, srcModified, quiet);
+                            DownloadFile(_ftpClient, srcFileFullPath, destLocalDir, srcModified, quiet);
                             ZenneLix.FTPClient.FTPClientPool.Enqueue(_ftpClient);
                         }, true);
                     }
@@ -370,7 +368,6 @@ namespace ZenneLix.Command
 
 				LogUtil.Log("Start uploading file " + paths[i] + "; file=" + fileItem, true);
 				string localFile = paths[i];
-                string remoteName = destUploadPath;
                 if (pTask.GetMaxTaskNum() > 1)
                 {
                     ZenneLix.FTPClient.FTPClientPool.Initialize(ftpClient, pTask.GetMaxTaskNum());
@@ -379,13 +376,13 @@ namespace ZenneLix.Command
                     pTask.AddTask<bool>((t) => 
                     {
                         IFTPClient _ftpClient = ZenneLix.FTPClient.FTPClientPool.GetClient();
-                        UploadFile(_ftpClient, localFile, remoteName, quiet);
+                        UploadFile(_ftpClient, localFile, destUploadPath, quiet);
                         ZenneLix.FTPClient.FTPClientPool.Enqueue(_ftpClient);
                     }, true);
                 }
                 else
                 {
-                    UploadFile(ftpClient, localFile, remoteName, quiet);
+                    UploadFile(ftpClient, localFile, destUploadPath, quiet);
                 }
 			}
 
