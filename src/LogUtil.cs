@@ -89,7 +89,7 @@ namespace ZenneLix
         {
             if (msg == null || msg == "") return;
 
-            int flag = 0;
+            int copied = 0;
             do
             {
                 int LocalStart = start; //thread unsafe
@@ -104,7 +104,7 @@ namespace ZenneLix
                 }
 
                 // The extra 1 leaves room for the newline that follows the message.
-                int len = msg.Length + 1 - flag;
+                int len = msg.Length + 1 - copied;
                 if (len > space) // 2020-11-22增大此处长度，赦免换行符
                     len = space;
 
@@ -115,14 +115,14 @@ namespace ZenneLix
                     index = (LocalEnd + i) % arr.Length;
                     if (index >= arr.Length)
                         index = 0;
-                    arr[index] = msg[flag + i];
+                    arr[index] = msg[copied + i];
                 }
-                if ((flag + i) < msg.Length) //还剩一个字符
+                if ((copied + i) < msg.Length) //还剩一个字符
                 {
                     index = (LocalEnd + i) % arr.Length;
                     if (index >= arr.Length)
                         index = 0;
-                    arr[index] = msg[flag + i];
+                    arr[index] = msg[copied + i];
                 }
                 else
                 {
@@ -132,14 +132,14 @@ namespace ZenneLix
                     arr[index] = '\n';
                 }
 
-                flag += len;
+                copied += len;
 
                 // end is set after the characters have been written, so the reader never sees
                 // slots that are only half written.
                 end = (index + 1) % arr.Length;
 
             }
-            while (flag < msg.Length);
+            while (copied < msg.Length);
 
             return;
         }

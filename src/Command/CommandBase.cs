@@ -170,10 +170,10 @@ namespace ZenneLix.Command
                     }
                 }
 
-                string[] localDics = Directory.GetDirectories(destLocalDir);
-                if (localDics != null)
+                string[] localDirs = Directory.GetDirectories(destLocalDir);
+                if (localDirs != null)
                 {
-                    foreach (var d in localDics)
+                    foreach (var d in localDirs)
                     {
                         DirectoryInfo di = new DirectoryInfo(d);
 						FtpListItem localItem = new FtpListItem(){ 
