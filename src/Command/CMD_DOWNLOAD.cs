@@ -19,12 +19,7 @@ namespace ZenneLix.Command
 
         protected override int Process(string ftp_params)
         {
-            bool quiet = false;
-            if (ftp_params != null && (ftp_params + " ").StartsWith("-q ", StringComparison.OrdinalIgnoreCase))
-            {
-                quiet = true;
-                ftp_params = ftp_params.Substring(2).Trim();
-            }
+            bool quiet = TakeQuiet(ref ftp_params);
 
             // First token is the remote source, second the local target; each missing token
             // falls back to the remote working or current local directory.

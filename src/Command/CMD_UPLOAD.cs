@@ -20,14 +20,7 @@ namespace ZenneLix.Command
         {
             string srcLocalPath;
             string destFTPDir;
-            bool quiet = false;
-            // The "-q" prefix must be stripped before splitting, otherwise "-q" would be taken as
-            // the source path.
-            if (ftp_params != null && (ftp_params + " ").StartsWith("-q ", StringComparison.OrdinalIgnoreCase))
-            {
-                quiet = true;
-                ftp_params = ftp_params.Substring(2).Trim();
-            }
+            bool quiet = TakeQuiet(ref ftp_params);
 
             if (!String.IsNullOrEmpty(ftp_params))
             {

@@ -76,6 +76,18 @@ namespace ZenneLix.Command
         }
 
         /// <summary>
+        /// Takes a leading "-q" off the parameters of UPLOAD and DOWNLOAD before they are split,
+        /// otherwise "-q" would be taken as the source path; returns whether it was there.
+        /// </summary>
+        protected static bool TakeQuiet(ref string ftp_params)
+        {
+            if (ftp_params == null || !(ftp_params + " ").StartsWith("-q ", StringComparison.OrdinalIgnoreCase))
+                return false;
+            ftp_params = ftp_params.Substring(2).Trim();
+            return true;
+        }
+
+        /// <summary>
         /// Returns {local source, remote target}; a relative local file is retried under the
         /// current directory, and a missing target defaults to the remote working directory plus
         /// the file name.
